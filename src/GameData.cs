@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class GameData
+{
+    public string Username, Password;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HandEventController : MonoBehaviour
+{
+    public Image[] Cards;
+    public Text Description;
+
+    void Start()
+    {
+    }
+}
