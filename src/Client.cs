@@ -582,7 +582,7 @@ public class Client : MonoBehaviour {
 
                     clientManager.PlayerCountText.text = playerCountTable + " online";
 
-                    TableController newTable = clientManager.CreateTableInstance(limit, rules, (float) smallBlind, (float) bigBlind, maxPlayers);
+                    TableController newTable = clientManager.CreateTableInstance(rules, limit, (float) smallBlind, (float) bigBlind, maxPlayers);
                     newTable.HandID = handID;
                     newTable.TableName = name;
                     newTable.TableState = tableState;
@@ -608,7 +608,7 @@ public class Client : MonoBehaviour {
 
                 clientManager.DestroyTable(exitTableID);
 
-                clientManager.LobbyLink();
+                clientManager.LobbyLink(false);
 
                 if (exitTableID != GlobalVars.Instance.CurrentTable)
                 {
@@ -1352,7 +1352,7 @@ public class Client : MonoBehaviour {
                     for (int i = 0; i < showdownCount; i++)
                     {
                         byte seatIndex = msg.ReadByte();
-                        var showdownCards = GetCardStrings(gameModeShowdown, msg, false);
+                        var showdownCards = GetCardStrings(cardsPerShowdown, msg, false);
 
                         // Set seat cards
                         if (showdownTable.Rules == Rules.Holdem)
@@ -1532,7 +1532,7 @@ public class Client : MonoBehaviour {
                 if (runTwiceInitialCount < 10)
                 {
                     var runTwiceCards = GetCardStrings(10 - runTwiceInitialCount, msg, false);
-                    StartCoroutine(runTwiceTableResult.DealTableCards(runTwiceCards, 1, true, true, 0));
+                    StartCoroutine(runTwiceTableResult.DealTableCards(runTwiceCards, 1, false, true, 0));
                 }
              
                 break;
@@ -1895,7 +1895,7 @@ public class Client : MonoBehaviour {
                 TableController refillChipsTable = clientManager.OpenTables[refillChipsTableID].GetComponent<TableController>();
                 SeatController refillChipsSeat = refillChipsTable.Seats[refillChipsSeatID];
                 refillChipsSeat.IncreaseChips(refillChipsAmount);
-                refillChipsTable.ChatController.AddMessage(refillChipsSeat.PlayerNameString.ToUpper() + "added (<color=#abd32f>" + refillChipsAmount 
+                refillChipsTable.ChatController.AddMessage(refillChipsSeat.PlayerNameString.ToUpper() + " added (<color=#abd32f>" + refillChipsAmount 
                     + "</color>)", true);
 
                 refillChipsTable.Seats[refillChipsSeatID].MessageBox.Display("Added " + refillChipsAmount, 2);

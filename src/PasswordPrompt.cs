@@ -18,7 +18,7 @@ public class PasswordPrompt : MonoBehaviour {
 	private System.Action<string> YesButtonFunction { get; set; }
 	private System.Action<string> NoButtonFunction { get; set; }
 
-	public void Display(string text, System.Action<string> yesButtonFunction, System.Action<string> noButtonFunction) {
+	public void Display(string text, System.Action<string> yesButtonFunction, System.Action<string> noButtonFunction = null) {
 		// Closes the infobox so only the prompt is showing.
 		infoBox.gameObject.SetActive(false);
 		this.gameObject.SetActive(true);

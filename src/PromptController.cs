@@ -21,7 +21,7 @@ public class PromptController : MonoBehaviour
     /// <summary>
     /// Both callbacks take (amount, index); No, and Yes without an input field, pass (0, 0).
     /// </summary>
-    public void Display(string text, System.Action<float, int> yesButtonFunction, System.Action<float, int> noButtonFunction, int index)
+    public void Display(string text, System.Action<float, int> yesButtonFunction, System.Action<float, int> noButtonFunction = null, int index = 0)
     {        
         gameObject.SetActive(true);
         this.text.text = text;

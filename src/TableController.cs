@@ -155,7 +155,7 @@ public class TableController : MonoBehaviour {
         RunItTwiceToggle.gameObject.SetActive(false);
         RunItTwiceToggle.isOn = false;
         RunItTwiceButton.onClick.AddListener(() => ToggleRIT());
-        RunItTwiceToggle.gameObject.SetActive(false);
+        RunItTwiceButton.gameObject.SetActive(false);
 
         SitOutToggle.gameObject.SetActive(false);
         SitOutToggle.isOn = false;
@@ -661,7 +661,7 @@ public class TableController : MonoBehaviour {
         InfoTextBackground.SetActive(false);
         InfoText.text = string.Empty;
     }
-    public void DealTableCards(List<string> cards, float delay, bool dealAllCards) {
+    public void DealTableCards(List<string> cards, float delay, bool dealAllCards = false) {
         IEnumerator cor = DealTableCardsDelay(cards, delay, dealAllCards);
         coroutines.Add(cor);
         StartCoroutine(cor);
@@ -1357,7 +1357,7 @@ public class TableController : MonoBehaviour {
     /// <summary>
     /// Runs CombinePotAnimation as a tracked coroutine, so ClearCoroutines can stop it.
     /// </summary>
-    public void CombinePot(List<float> pots, float totalPot, Vector3 target, bool foldWin, bool firstRIT) {
+    public void CombinePot(List<float> pots, float totalPot, Vector3 target, bool foldWin, bool firstRIT = false) {
         IEnumerator cor = CombinePotAnimation(0.5f, pots, totalPot, target, foldWin, firstRIT);
         coroutines.Add(cor);
         StartCoroutine(cor);

@@ -1,0 +1,6 @@
+public enum InfoboxType
+{
+    Success,
+    Error,
+    Information
+}

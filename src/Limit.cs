@@ -1,0 +1,5 @@
+public enum Limit : byte
+{
+    NoLimit = 0,
+    PotLimit = 1
+}

@@ -1,0 +1,9 @@
+public enum TableState : byte
+{
+    Pause,
+    PreFlop,
+    Flop,
+    Turn,
+    River,
+    Showdown
+}
