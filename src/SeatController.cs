@@ -95,6 +95,7 @@ public class SeatController : MonoBehaviour
 
     public void SetChips(float chips)
     {
+        Chips.SetActive(true);
         Chips.GetComponent<Text>().text = Math.Round(chips, 2).ToString();
     }
 
