@@ -6,6 +6,7 @@ using System.Linq;
 using Lidgren.Network;
 using UnityEngine;
 using UnityEngine.UI;
+using Xunit;
 using server::PokerServer;
 
 /// <summary>
@@ -47,6 +48,11 @@ public sealed class Game : IDisposable
         return Engine.RunUntil(condition, timeout);
     }
 
+    public static void RunFor(float seconds)
+    {
+        Engine.RunFor(seconds);
+    }
+
     public static GameObject Find(string path)
     {
         return GameObject.Find(path);
@@ -77,6 +83,52 @@ public sealed class Game : IDisposable
     {
         string file = Path.Combine(Application.persistentDataPath, "Player.log");
         return File.Exists(file) ? File.ReadAllText(file) : string.Empty;
+    }
+
+    /// <summary>
+    /// Starts the Player anew on the same data folder, as a second run of the program would.
+    /// </summary>
+    public void Restart(params string[] args)
+    {
+        Engine.Quit();
+        Engine.Reset();
+        Application.persistentDataPath = Folder;
+        Player.SceneBuilder.Load(new[] { "--port", Server.Port.ToString() }.Concat(args).ToArray());
+        Assert.True(Until(() => Text("ConnectionText") == "CONNECTED"));
+    }
+
+    public static void FillRegistration(string name, string password, string password2, string email, string firstname)
+    {
+        Type("RegUsernameField", name);
+        Type("RegPasswordField", password);
+        Type("RegPassword2Field", password2);
+        Type("RegEmailField", email);
+        Type("RegFirstnameField", firstname);
+        Click("RegButton");
+    }
+
+    /// <summary>
+    /// Signs a new user up through the registration panel, then logs in as them.
+    /// </summary>
+    public static void SignUpAndLogIn(string name, bool remember = false)
+    {
+        Assert.True(Until(() => Text("ConnectionText") == "CONNECTED"));
+        Click("CreateAccountButton");
+        FillRegistration(name, "password", "password", name + "@example.org", "Player");
+        Assert.True(Until(() => Shows("LoginPanel")));
+        LogIn(name, "password", remember);
+        Assert.True(Until(() => Shows("Lobby")));
+    }
+
+    public static void LogIn(string name, string password, bool remember = false)
+    {
+        Type("LoginUsernameField", name);
+        Type("LoginPasswordField", password);
+        if (remember)
+        {
+            Click("LoginRememberToggle");
+        }
+        Click("LoginButton");
     }
 
     public Bot NewBot(string name)
