@@ -463,8 +463,8 @@ namespace PokerServer
             }
             else if (hand.Players.Count(p => p != null && !p.Folded) == 1)
             {
-                hand.Acting = -1;
-                WinUncontested(hand.Players.First(p => p != null && !p.Folded), hand.Players.ToList().FindIndex(p => p != null && !p.Folded));
+                HandPlayer winner = hand.Players.First(p => p != null && !p.Folded);
+                WinUncontested(winner, Array.IndexOf(hand.Players, winner));
             }
         }
 
