@@ -87,6 +87,22 @@ namespace PokerServer
                 msg.Write(seats[i] != null && seats[i].SittingOut);
             }
             SendToViewers(msg);
+            // The client's reset hides the stacks; the sync shows them again.
+            SendSync();
+        }
+
+        private void SendSync()
+        {
+            List<Seat> seated = seats.Where(s => s != null).ToList();
+            NetOutgoingMessage sync = Create(MessageType.TableSync);
+            sync.Write(seated.Count);
+            foreach (Seat seat in seated)
+            {
+                sync.Write((byte)seat.Index);
+                sync.Write(seat.User.Name);
+                sync.Write(seat.Chips);
+            }
+            SendToViewers(sync);
         }
 
         // The first index after 'from' (going round) that is in the set.
@@ -827,15 +843,7 @@ namespace PokerServer
             hand = null;
 
             List<Seat> seated = seats.Where(s => s != null).ToList();
-            NetOutgoingMessage sync = Create(MessageType.TableSync);
-            sync.Write(seated.Count);
-            foreach (Seat seat in seated)
-            {
-                sync.Write((byte)seat.Index);
-                sync.Write(seat.User.Name);
-                sync.Write(seat.Chips);
-            }
-            SendToViewers(sync);
+            SendSync();
 
             foreach (Seat seat in seated)
             {
