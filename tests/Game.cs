@@ -29,7 +29,7 @@ public sealed class Game : IDisposable
 
     public static ServerSettings Fast()
     {
-        return new ServerSettings { Port = 0, DecisionTime = 4, PauseBetweenHands = 1, BuyinTimer = 3, RatTime = 60 };
+        return new ServerSettings { Port = 0, DecisionTime = 4, PauseBetweenHands = 2, BuyinTimer = 3, RatTime = 60 };
     }
 
     public void StartServer(ServerSettings settings)

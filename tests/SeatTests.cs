@@ -22,7 +22,7 @@ public class SeatTests
     /// Seats alice with 20 at the heads-up table and bob beside her, tips her down to one chip,
     /// then lets her fold until she is under one big blind.
     /// </summary>
-    private static Bot PlayUntilOutOfChips(Game game, bool lobbyInFront)
+    internal static Bot PlayUntilOutOfChips(Game game, bool lobbyInFront)
     {
         Game.SignUpAndLogIn("alice");
         TableController table = TableTests.Open(1);

@@ -20,6 +20,7 @@ namespace PokerServer
         private int lastHandId;
         private int lastDealer = -1;
         private DateTime? nextHandAt;
+        private int runOutSeconds;
 
         public Table(GameServer server, int id, string name, int size, Rules rules, Limit limit,
             double smallBlind, double bigBlind, double minBuyin, double maxBuyin, string password)

@@ -658,6 +658,8 @@ namespace PokerServer
             List<Pot> pots = Pots(false);
             List<int> inHand = Enumerable.Range(0, Size).Where(i => hand.Players[i] != null && !hand.Players[i].Folded).ToList();
             int boardDealt = hand.Board.Count;
+            // The client deals a run-out one card a second; the next hand waits for it.
+            runOutSeconds = 5 - boardDealt;
             bool twice = boardDealt < 5 && inHand.Count >= 2 && inHand.All(i => hand.Players[i].Seat.RunItTwice);
 
             List<Card> firstRest = hand.Deck.Draw(5 - boardDealt);
@@ -861,7 +863,8 @@ namespace PokerServer
                 }
             }
 
-            nextHandAt = DateTime.UtcNow.AddSeconds(Settings.PauseBetweenHands);
+            nextHandAt = DateTime.UtcNow.AddSeconds(Settings.PauseBetweenHands + runOutSeconds);
+            runOutSeconds = 0;
         }
     }
 }
