@@ -40,7 +40,7 @@ public class HandHistoryController : MonoBehaviour
             Text tableHandEventText = TableController.SelectedHandEventText;
             GameObject handHistoryRightContent = TableController.HandHistoryRightContent;
 
-            tableHandEventTitle.text = IDText.text + " Table ID #" + Singleton<GlobalVars>.Instance.SelectedTable;
+            tableHandEventTitle.text = IDText.text + " Table ID #" + TableController.TableIndex;
             tableHandEventText.text = string.Empty;
 
             // Clears rows from an earlier selection. Children whose name contains "Selected" are

@@ -12,10 +12,7 @@ public class HandTests
     /// </summary>
     internal static TableController SeatBoth(Game game, int id, out Bot bob)
     {
-        Game.SignUpAndLogIn("alice");
-        TableController table = TableTests.Open(id);
-        SeatTests.BuyIn(id, 0, "100");
-        Assert.True(Game.Until(() => table.IsSeated));
+        TableController table = SeatTests.SitDown(id, 0, "100");
         bob = game.NewBot("bob");
         bob.Send(0, MessageType.BuyinToTable, id, (byte)1, 100.0);
         Assert.True(Game.Until(() => table.HandID > 0));

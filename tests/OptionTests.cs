@@ -8,10 +8,7 @@ public class OptionTests
     {
         using (Game game = new Game())
         {
-            Game.SignUpAndLogIn("alice");
-            TableController table = TableTests.Open(2);
-            SeatTests.BuyIn(2, 0, "100");
-            Assert.True(Game.Until(() => table.IsSeated));
+            TableController table = SeatTests.SitDown(2, 0, "100");
 
             foreach (string option in new[] { "RunItTwice", "ShowHand", "PostBigBlind", "SitOut" })
             {

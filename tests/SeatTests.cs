@@ -13,6 +13,18 @@ public class SeatTests
         Game.Click("BuyinPrompt/YesButton");
     }
 
+    /// <summary>
+    /// Signs alice up and seats her at the table with that buy-in.
+    /// </summary>
+    internal static TableController SitDown(int id, int seat, string amount)
+    {
+        Game.SignUpAndLogIn("alice");
+        TableController table = TableTests.Open(id);
+        BuyIn(id, seat, amount);
+        Assert.True(Game.Until(() => table.IsSeated));
+        return table;
+    }
+
     public static string Chat(int table)
     {
         return TableTests.Table(table).ChatController.Content.text;
@@ -24,10 +36,7 @@ public class SeatTests
     /// </summary>
     internal static Bot PlayUntilOutOfChips(Game game, bool lobbyInFront)
     {
-        Game.SignUpAndLogIn("alice");
-        TableController table = TableTests.Open(1);
-        BuyIn(1, 0, "20");
-        Assert.True(Game.Until(() => table.IsSeated));
+        TableController table = SitDown(1, 0, "20");
         for (int i = 0; i < 19; i++)
         {
             Game.Click("Table_1/TipButton");
@@ -124,10 +133,7 @@ public class SeatTests
     {
         using (Game game = new Game())
         {
-            Game.SignUpAndLogIn("alice");
-            TableController table = TableTests.Open(1);
-            BuyIn(1, 0, "50");
-            Assert.True(Game.Until(() => table.IsSeated));
+            TableController table = SitDown(1, 0, "50");
 
             Game.Click("Table_1/TipButton");
             Assert.True(Game.Until(() => Game.Text("Table_1/Player1/Chips") == "49"));
@@ -142,10 +148,7 @@ public class SeatTests
     {
         using (Game game = new Game())
         {
-            Game.SignUpAndLogIn("alice");
-            TableController table = TableTests.Open(1);
-            BuyIn(1, 0, "30");
-            Assert.True(Game.Until(() => table.IsSeated));
+            TableController table = SitDown(1, 0, "30");
 
             Game.Click("Table_1/RefillButton");
             Game.RunFor(0.1f);
@@ -203,10 +206,7 @@ public class SeatTests
     {
         using (Game game = new Game())
         {
-            Game.SignUpAndLogIn("alice");
-            TableController table = TableTests.Open(2);
-            BuyIn(2, 0, "150");
-            Assert.True(Game.Until(() => table.IsSeated));
+            TableController table = SitDown(2, 0, "150");
             Game.Click("Table_2/ExitButton");
             Game.RunFor(0.1f);
             Game.Click("YesNoPrompt/YesButton");

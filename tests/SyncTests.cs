@@ -91,10 +91,7 @@ public class SyncTests
     {
         using (Game game = new Game())
         {
-            Game.SignUpAndLogIn("alice");
-            TableController table = TableTests.Open(2);
-            SeatTests.BuyIn(2, 2, "100");
-            Assert.True(Game.Until(() => table.IsSeated));
+            TableController table = SeatTests.SitDown(2, 2, "100");
             Game.Click("Table_2/RunItTwiceButton");
             Assert.True(Game.Until(() => table.RunItTwiceToggle.isOn));
 

@@ -666,11 +666,7 @@ namespace PokerServer
             msg.Write(seated.Count);
             foreach (Seat seat in seated)
             {
-                msg.Write((byte)seat.Index);
-                msg.Write(seat.User.Name);
-                msg.Write(!seat.User.Online);
-                msg.Write(seat.Chips);
-                msg.Write(seat.SittingOut);
+                WriteSeat(msg, seat);
                 WriteHeldCards(msg, seat);
             }
 
@@ -680,6 +676,16 @@ namespace PokerServer
                 WriteBoard(msg);
             }
             return msg;
+        }
+
+        // What both table snapshots start a seat with: index, name, bad connection, chips, sitting out.
+        private static void WriteSeat(NetOutgoingMessage msg, Seat seat)
+        {
+            msg.Write((byte)seat.Index);
+            msg.Write(seat.User.Name);
+            msg.Write(!seat.User.Online);
+            msg.Write(seat.Chips);
+            msg.Write(seat.SittingOut);
         }
 
         private void Resync(NetConnection connection, Account user)
@@ -699,11 +705,7 @@ namespace PokerServer
             msg.Write(seated.Count);
             foreach (Seat seat in seated)
             {
-                msg.Write((byte)seat.Index);
-                msg.Write(seat.User.Name);
-                msg.Write(!seat.User.Online);
-                msg.Write(seat.Chips);
-                msg.Write(seat.SittingOut);
+                WriteSeat(msg, seat);
                 msg.Write(seat.WaitingForBigBlind);
                 msg.Write(seat.PostBigBlind);
                 msg.Write(seat.FoldCheck);
