@@ -10,12 +10,11 @@ namespace PokerServer
     public static class Program
     {
         private const string usage = "Usage: PokerServer [--port N] [--version V] [--decision-time S] [--pause S] "
-            + "[--buyin-timer S] [--rat-time S] [--timebank S] [--credits N] [--stdin-stop]";
+            + "[--buyin-timer S] [--rat-time S] [--timebank S] [--credits N]";
 
         public static int Main(string[] args)
         {
             ServerSettings settings = new ServerSettings();
-            bool stdinStop = false;
             try
             {
                 for (int i = 0; i < args.Length; i++)
@@ -46,13 +45,6 @@ namespace PokerServer
                         case "--credits":
                             settings.StartingCredits = double.Parse(args[++i], CultureInfo.InvariantCulture);
                             break;
-                        case "--stdin-stop":
-                            stdinStop = true;
-                            break;
-                        case "--help":
-                        case "-h":
-                            Console.WriteLine(usage);
-                            return 0;
                         default:
                             throw new ArgumentException("Unknown option " + args[i]);
                     }
@@ -81,18 +73,6 @@ namespace PokerServer
                 stop.Set();
             }))
             {
-                if (stdinStop)
-                {
-                    Thread reader = new Thread(() =>
-                    {
-                        while (Console.In.ReadLine() != null)
-                        {
-                        }
-                        stop.Set();
-                    });
-                    reader.IsBackground = true;
-                    reader.Start();
-                }
                 stop.Wait();
             }
 

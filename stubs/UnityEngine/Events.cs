@@ -12,11 +12,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
 
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         // For Instantiate: a new event whose listeners aimed inside the copied hierarchy are aimed at the copies.
         internal UnityEventBase CloneFor(IDictionary<Object, Object> copies)
         {

@@ -91,19 +91,9 @@ namespace UnityEngine
             Write(LogType.Log, Text(message), string.Empty);
         }
 
-        public static void LogWarning(object message)
-        {
-            Write(LogType.Warning, Text(message), string.Empty);
-        }
-
         public static void LogError(object message)
         {
             Write(LogType.Error, Text(message), Environment.StackTrace);
-        }
-
-        public static void LogException(Exception exception)
-        {
-            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? string.Empty);
         }
 
         private static string Text(object message)
@@ -345,10 +335,6 @@ namespace UnityEngine
         public List<string> Played = new List<string>();
 
         public AudioClip clip { get; set; }
-
-        public float volume { get; set; } = 1f;
-
-        public bool mute { get; set; }
 
         public void Play()
         {

@@ -30,11 +30,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public int childCount
-        {
-            get { return children.Count; }
-        }
-
         internal List<Transform> Siblings
         {
             get { return parentTransform != null ? parentTransform.children : Engine.roots; }
@@ -79,11 +74,6 @@ namespace UnityEngine
             }
         }
 
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
-
         // Enumerates a snapshot, so callers may destroy or move children meanwhile.
         public IEnumerator GetEnumerator()
         {
@@ -112,11 +102,6 @@ namespace UnityEngine
                 current = next;
             }
             return current;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return Siblings.IndexOf(this);
         }
 
         public void SetSiblingIndex(int index)

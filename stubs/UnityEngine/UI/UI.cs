@@ -254,27 +254,7 @@ namespace UnityEngine.UI
     {
     }
 
-    public class HorizontalLayoutGroup : MonoBehaviour
-    {
-    }
-
-    public class GridLayoutGroup : MonoBehaviour
-    {
-    }
-
     public class ContentSizeFitter : MonoBehaviour
-    {
-    }
-
-    public class LayoutElement : MonoBehaviour
-    {
-    }
-
-    public class ScrollRect : MonoBehaviour
-    {
-    }
-
-    public class Mask : MonoBehaviour
     {
     }
 }
