@@ -783,13 +783,7 @@ namespace PokerServer
             }
 
             NetOutgoingMessage msg = Create(MessageType.PotDistribution);
-            msg.Write(pots.Count);
-            foreach (Pot pot in pots)
-            {
-                msg.Write(pot.Name);
-                msg.Write(pot.Amount);
-            }
-            msg.Write(Round(pots.Sum(p => p.Amount)));
+            WritePots(msg, pots);
             msg.Write(false);
             msg.Write((byte)won.Count);
             msg.Write((byte)0);
