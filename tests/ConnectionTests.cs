@@ -11,6 +11,17 @@ public class ConnectionTests
         return Game.Text("ConnectionText") == "CONNECTED";
     }
 
+    /// <summary>
+    /// Starts a server again on the stopped one's port and waits for the client to reach it.
+    /// </summary>
+    private static void BringServerBack(Game game, int port)
+    {
+        ServerSettings settings = Game.Fast();
+        settings.Port = port;
+        game.StartServer(settings);
+        Assert.True(Game.Until(Connected, 15));
+    }
+
     [Fact]
     public void ConnectsAndTheNoticeSlidesAway()
     {
@@ -36,10 +47,7 @@ public class ConnectionTests
             Assert.Contains("Switched to IPv6", Game.Log());
             Assert.Equal("TRYING TO CONNECT", Game.Text("ConnectionText"));
 
-            ServerSettings settings = Game.Fast();
-            settings.Port = port;
-            game.StartServer(settings);
-            Assert.True(Game.Until(Connected, 15));
+            BringServerBack(game, port);
         }
     }
 
@@ -68,10 +76,7 @@ public class ConnectionTests
             Assert.True(Game.Until(() => Game.Text("ConnectionText") == "TRYING TO CONNECT"));
             Assert.False(Game.Find("ConnectionNotice").GetComponent<ConnectionNotice>().Hidden);
 
-            ServerSettings settings = Game.Fast();
-            settings.Port = port;
-            game.StartServer(settings);
-            Assert.True(Game.Until(Connected, 15));
+            BringServerBack(game, port);
         }
     }
 
