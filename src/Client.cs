@@ -1532,7 +1532,7 @@ public class Client : MonoBehaviour {
                 if (runTwiceInitialCount < 10)
                 {
                     var runTwiceCards = GetCardStrings(10 - runTwiceInitialCount, msg, false);
-                    StartCoroutine(runTwiceTableResult.DealTableCards(runTwiceCards, 1, false, true, 0));
+                    StartCoroutine(runTwiceTableResult.DealTableCards(runTwiceCards, 1, true, true, 0));
                 }
              
                 break;

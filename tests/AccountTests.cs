@@ -68,6 +68,7 @@ public class AccountTests
             Game.LogIn("alice", "password");
             Assert.True(Game.Until(() => Game.Shows("Lobby")));
             Assert.Equal("alice", Game.Text("TopBar/UsernameText"));
+            Assert.True(Game.Until(() => Game.Text("PlayerCreditsText") == "1000.00"));
             Assert.False(Game.Shows("LoginPanel"));
             Assert.Contains("success", game.Manager.GetComponent<AudioSource>().Played);
             Assert.True(Game.Until(() => Game.Text("ServerTimeText") != string.Empty, 15));

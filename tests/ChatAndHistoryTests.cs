@@ -86,6 +86,8 @@ public class ChatAndHistoryTests
             var board = new List<string>();
             var shown = new Dictionary<int, List<string>>();
             int shownId = PlayHand(bot, false, board, shown);
+            // The hand goes into the history once its pots have reached the seats.
+            Game.RunFor(1.5f);
             // The title names the history's own table, not the one picked last in the lobby.
             TableTests.Open(2);
             Game.Click("TableLink_1");
@@ -209,9 +211,9 @@ public class ChatAndHistoryTests
         {
             NetIncomingMessage showdown = bot.Next(MessageType.Showdown);
             showdown.ReadInt64(); // table and hand IDs
-            int perHand = showdown.ReadByte();
+            showdown.ReadByte(); // rules
             int players = showdown.ReadByte();
-            showdown.ReadByte();
+            int perHand = showdown.ReadByte();
             for (int p = 0; p < players; p++)
             {
                 shown[showdown.ReadByte()] = ReadCards(showdown, perHand);

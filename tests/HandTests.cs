@@ -188,9 +188,16 @@ public class HandTests
             Assert.True(Game.Until(() => SeatTests.Chat(1).Contains("ALICE bet (<color=#abd32f>4</color>)")));
             Assert.Equal("4", table.Seats[0].Bet.text);
 
+            int hand = table.HandID;
             Act(bob, table, PacketTypes.FOLD);
             Assert.True(Game.Until(() => SeatTests.Chat(1).Contains("BOB folded")));
             Assert.False(table.Seats[1].Cards.activeSelf);
+
+            // The uncalled 4 goes back and the pot of 12 is counted once.
+            float most = 0;
+            Assert.True(Game.Until(() => (most = System.Math.Max(most, table.Seats[0].GetChips())) > 0 && table.HandID > hand));
+            Assert.Equal(106f, most);
+            Assert.Contains("ALICE wins 12", SeatTests.Chat(1));
         }
     }
 
@@ -224,22 +231,23 @@ public class HandTests
             Assert.True(Game.Until(() => UsersTurn(table)));
             Game.Click("Table_1/CallButton");
             Act(bob, table, PacketTypes.CHECK);
-            Assert.True(Game.Until(() => table.Card3Image.gameObject.activeSelf));
-            Assert.Matches("^Cards/Community/([2-9]|10|[jqka])[cdhs]$", Sprite(table.Card1Image));
-            Assert.True(Game.Until(() => table.PotObjects[0].activeSelf));
-            Assert.Equal("2", table.PotTexts[0].text);
-            Assert.False(table.Seats[0].PlayerBet.activeSelf);
-            Assert.False(table.Card4Image.gameObject.activeSelf);
-
+            // Bob bets as soon as he is asked: the user's turn comes after the sweep and the deal.
             Act(bob, table, PacketTypes.BET, 2.0);
             Assert.True(Game.Until(() => UsersTurn(table)));
+            Assert.Equal(99, table.BetSlider.maxValue);
+            Assert.False(table.Seats[0].PlayerBet.activeSelf);
+            Assert.True(table.PotObjects[0].activeSelf);
+            Assert.Equal("2", table.PotTexts[0].text);
+            Assert.Matches("^Cards/Community/([2-9]|10|[jqka])[cdhs]$", Sprite(table.Card1Image));
+            Assert.False(table.Card4Image.gameObject.activeSelf);
+
             Game.Click("Table_1/CallButton");
-            Assert.True(Game.Until(() => table.Card4Image.gameObject.activeSelf));
-            Assert.True(Game.Until(() => table.PotTexts[0].text == "6"));
             Act(bob, table, PacketTypes.CHECK);
             Assert.True(Game.Until(() => UsersTurn(table)));
             Game.Click("Table_1/CheckButton");
             Assert.True(Game.Until(() => table.Card5Image.gameObject.activeSelf));
+            Assert.True(table.Card4Image.gameObject.activeSelf);
+            Assert.True(Game.Until(() => table.PotTexts[0].text == "6"));
         }
     }
 
@@ -258,9 +266,11 @@ public class HandTests
 
             Assert.True(Game.Until(() => table.Seats[1].CardImages[0].sprite.name != "Cards/back"));
             Assert.False(table.ExitButton.interactable);
-            Assert.True(Game.Until(() => table.Card5Image.gameObject.activeSelf));
+            // Every card is dealt before anyone is paid, and the pot leaves the table with the chips.
             Assert.True(Game.Until(() => SeatTests.Chat(1).Contains("ALICE wins 100") && SeatTests.Chat(1).Contains("BOB wins 100")));
+            Assert.True(table.Card5Image.gameObject.activeSelf);
             Assert.True(Game.Until(() => table.Seats[0].GetChips() == 100 && table.Seats[1].GetChips() == 100));
+            Assert.False(table.PotObjects[0].activeSelf);
             Assert.True(Game.Until(() => table.HandID > hand));
             Assert.True(table.ExitButton.interactable);
         }

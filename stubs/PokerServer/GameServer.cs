@@ -328,9 +328,7 @@ namespace PokerServer
                 case MessageType.CreditsRequest:
                     if (user != null)
                     {
-                        NetOutgoingMessage credits = Create(MessageType.CreditsRequest);
-                        credits.Write(user.Credits);
-                        Send(connection, credits);
+                        SendCredits(connection, user);
                     }
                     break;
 
@@ -382,6 +380,7 @@ namespace PokerServer
             reply.Write("S_LOGIN");
             reply.Write(account.Name);
             SendEncrypted(connection, reply);
+            SendCredits(connection, account);
             bool wasOnline = account.Online;
             Bind(connection, account);
             if (wasOnline)
@@ -389,6 +388,13 @@ namespace PokerServer
                 SendOnlineUsers();
             }
             SendTableList(connection);
+        }
+
+        private void SendCredits(NetConnection connection, Account user)
+        {
+            NetOutgoingMessage credits = Create(MessageType.CreditsRequest);
+            credits.Write(user.Credits);
+            Send(connection, credits);
         }
 
         private void Register(NetIncomingMessage msg, NetConnection connection)

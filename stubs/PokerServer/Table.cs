@@ -20,7 +20,10 @@ namespace PokerServer
         private int lastHandId;
         private int lastDealer = -1;
         private DateTime? nextHandAt;
-        private int runOutSeconds;
+
+        // The next step of the hand, run when the client's animations of the last one are done.
+        private Action step;
+        private DateTime stepAt;
 
         public Table(GameServer server, int id, string name, int size, Rules rules, Limit limit,
             double smallBlind, double bigBlind, double minBuyin, double maxBuyin, string password)

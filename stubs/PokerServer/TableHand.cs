@@ -9,10 +9,22 @@ namespace PokerServer
 {
     internal partial class Table
     {
+        // What the client animates: bets swept into the pot, a street's cards dealt 0.75 s after it.
+        private const double sweepSeconds = 0.5;
+        private const double streetSeconds = 1;
+        private const double margin = 0.25;
+
         // ---- timers ----
 
         public void Tick(DateTime now)
         {
+            if (step != null && now >= stepAt)
+            {
+                Action next = step;
+                step = null;
+                next();
+            }
+
             if (hand != null && hand.Acting >= 0 && now >= hand.TurnDeadline)
             {
                 HandPlayer player = hand.Players[hand.Acting];
@@ -103,6 +115,12 @@ namespace PokerServer
                 sync.Write(seat.Chips);
             }
             SendToViewers(sync);
+        }
+
+        private void After(double seconds, Action next)
+        {
+            step = next;
+            stepAt = DateTime.UtcNow.AddSeconds(seconds);
         }
 
         // The first index after 'from' (going round) that is in the set.
@@ -468,7 +486,7 @@ namespace PokerServer
 
         private void AfterFold(int index, bool wasActing)
         {
-            if (hand == null)
+            if (hand == null || hand.State == TableState.Showdown)
             {
                 return;
             }
@@ -574,7 +592,11 @@ namespace PokerServer
             WriteCards(msg, cards, false);
             SendToViewers(msg);
             RecordEvent("Dealer", "deals the " + street.ToString().ToLower() + ": " + string.Join(" ", cards.Select(Deck.Name)));
+            After(streetSeconds, BeginStreet);
+        }
 
+        private void BeginStreet()
+        {
             int first = NextToAct(hand.Dealer);
             if (first >= 0)
             {
@@ -627,6 +649,9 @@ namespace PokerServer
         private void WinUncontested(HandPlayer winner, int index)
         {
             hand.Acting = -1;
+            // The bettor gets back what nobody called before the pot is awarded.
+            ReturnUncalled();
+            SendSync();
             Sweep();
             double total = Round(hand.Players.Where(p => p != null).Sum(p => p.Committed));
             winner.Seat.Chips = Round(winner.Seat.Chips + total);
@@ -647,8 +672,7 @@ namespace PokerServer
             msg.Write(winner.Name.ToUpper() + " wins " + Amount(total));
             SendToViewers(msg);
             RecordEvent(winner.Name, "wins " + Amount(total));
-
-            FinishHand();
+            AfterDistribution(1, FinishHand);
         }
 
         private void Showdown()
@@ -657,12 +681,11 @@ namespace PokerServer
             hand.Acting = -1;
             List<Pot> pots = Pots(false);
             List<int> inHand = Enumerable.Range(0, Size).Where(i => hand.Players[i] != null && !hand.Players[i].Folded).ToList();
-            int boardDealt = hand.Board.Count;
-            // The client deals a run-out one card a second; the next hand waits for it.
-            runOutSeconds = 5 - boardDealt;
-            bool twice = boardDealt < 5 && inHand.Count >= 2 && inHand.All(i => hand.Players[i].Seat.RunItTwice);
+            int runOut = 5 - hand.Board.Count;
+            bool twice = runOut > 0 && inHand.Count >= 2 && inHand.All(i => hand.Players[i].Seat.RunItTwice);
 
-            List<Card> firstRest = hand.Deck.Draw(5 - boardDealt);
+            List<Card> firstRest = hand.Deck.Draw(runOut);
+            List<Card> secondRest = twice ? hand.Deck.Draw(runOut) : null;
 
             // Each board wins half of every pot.
             List<Pot> firstHalves = pots;
@@ -690,10 +713,10 @@ namespace PokerServer
             }
             SendToViewers(prep);
 
-            // The client reads the third byte as the number of cards per hand.
+            // Run twice, the client deals this message's run-out on the second board.
             NetOutgoingMessage showdown = Create(MessageType.Showdown);
             showdown.Write(hand.Id);
-            showdown.Write((byte)CardsPerPlayer);
+            showdown.Write((byte)Rules);
             showdown.Write((byte)inHand.Count);
             showdown.Write((byte)CardsPerPlayer);
             foreach (int i in inHand)
@@ -703,21 +726,14 @@ namespace PokerServer
                 hand.Players[i].Shown = true;
             }
             showdown.Write(twice);
-            showdown.Write(true);
-            showdown.Write(boardDealt);
-            if (boardDealt < 5)
-            {
-                WriteCards(showdown, firstRest, false);
-            }
+            showdown.Write(!twice);
+            showdown.Write(hand.Board.Count);
+            WriteCards(showdown, twice ? secondRest : firstRest, false);
             SendToViewers(showdown);
 
-            List<Card> secondBoard = null;
             if (twice)
             {
-                List<Card> secondRest = hand.Deck.Draw(5 - boardDealt);
-                secondBoard = hand.Board.Concat(secondRest).ToList();
-                List<Card> padding = hand.Deck.Draw(5 - boardDealt);
-
+                // The first board's run-out, then the second's: the client reads both.
                 NetOutgoingMessage result = Create(MessageType.RunItTwiceResult);
                 result.Write((byte)CardsPerPlayer);
                 result.Write((byte)inHand.Count);
@@ -726,12 +742,12 @@ namespace PokerServer
                     result.Write((byte)i);
                     WriteCards(result, hand.Players[i].Cards, false);
                 }
-                WriteCards(result, secondRest.Concat(padding), false);
+                WriteCards(result, firstRest.Concat(secondRest), false);
                 SendToViewers(result);
+                hand.SecondBoard = hand.Board.Concat(secondRest).ToList();
             }
 
             hand.Board.AddRange(firstRest);
-            hand.SecondBoard = secondBoard;
             RecordBoard();
             foreach (int i in inHand)
             {
@@ -744,12 +760,13 @@ namespace PokerServer
                 });
             }
 
-            Distribute(firstHalves);
+            // The client shows the pots after the sweep and deals a run-out one card a second.
+            Action finish = FinishHand;
             if (twice)
             {
-                Distribute(secondHalves);
+                finish = () => Distribute(secondHalves, FinishHand);
             }
-            FinishHand();
+            After(Math.Max(sweepSeconds, runOut - 0.5) + margin, () => Distribute(firstHalves, finish));
         }
 
         private void RecordBoard()
@@ -761,7 +778,7 @@ namespace PokerServer
         }
 
         // Splits each pot evenly between the players still in it (cents; the rest to the first).
-        private void Distribute(List<Pot> pots)
+        private void Distribute(List<Pot> pots, Action next)
         {
             SortedDictionary<int, double> won = new SortedDictionary<int, double>();
             foreach (Pot pot in pots)
@@ -804,6 +821,13 @@ namespace PokerServer
                 RecordEvent(player.Name, "wins " + Amount(award.Value));
             }
             SendToViewers(msg);
+            AfterDistribution(won.Count, next);
+        }
+
+        // The client moves each award to its seat in 1.2 s, each 0.3 s after the one before.
+        private void AfterDistribution(int awards, Action next)
+        {
+            After(1.2 + 0.3 * (awards - 1) + margin, next);
         }
 
         private void FinishHand()
@@ -857,8 +881,7 @@ namespace PokerServer
                 }
             }
 
-            nextHandAt = DateTime.UtcNow.AddSeconds(Settings.PauseBetweenHands + runOutSeconds);
-            runOutSeconds = 0;
+            nextHandAt = DateTime.UtcNow.AddSeconds(Settings.PauseBetweenHands);
         }
     }
 }
