@@ -1,4 +1,6 @@
+extern alias server;
 using Lidgren.Network;
+using server::PokerServer;
 using Xunit;
 
 public class SyncTests
@@ -73,15 +75,27 @@ public class SyncTests
     [Fact]
     public void TheUsersOwnDropMarksTheSeatAndTheTableComesBackInStep()
     {
-        using (Game game = new Game(null, "--local-debug"))
+        ServerSettings settings = Game.Fast();
+        settings.DecisionTime = 20;
+        using (Game game = new Game(settings, "--local-debug"))
         {
             Bot bob;
             TableController table = HandTests.SeatBoth(game, 1, out bob);
+            int hand = table.HandID;
+            Assert.True(Game.Until(() => table.FoldButton.gameObject.activeSelf));
+            Game.Click("Table_1/CallButton");
+            bob.Next(MessageType.ActionRequest);
             UnityEngine.ConsoleScreen.Key("space");
             Assert.True(Game.Until(() => Game.Shows("Table_1/Player1/BadConnectionImage")));
+            bob.Send(0, PacketTypes.CHECK, 1, hand);
+            bob.Next(MessageType.ActionRequest);
 
+            // Back within the hand: the flop, no mark on the own seat and bob's countdown running.
             Assert.True(Game.Until(() => Game.Text("ConnectionText") == "CONNECTED", 15));
-            Assert.True(Game.Until(() => !Game.Shows("Table_1/Player1/BadConnectionImage") && table.HandID > 1, 15));
+            Assert.True(Game.Until(() => table.Card3Image.gameObject.activeSelf && !Game.Shows("Table_1/Player1/BadConnectionImage"), 3));
+            Assert.Equal(hand, table.HandID);
+            string left = Game.Text("Table_1/Player2/TimerText");
+            Assert.True(Game.Until(() => Game.Text("Table_1/Player2/TimerText") != left, 3));
             Assert.Equal(0, table.SeatIndex);
         }
     }

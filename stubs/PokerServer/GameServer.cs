@@ -195,7 +195,17 @@ namespace PokerServer
             Account account = Find(name);
             if (account != null && account.Password == password && !string.IsNullOrEmpty(password))
             {
+                // Back at the tables it sits at: the connection views them again and gets their state.
+                List<Table> seated = tables.Where(t => t.HasSeat(account)).ToList();
+                foreach (Table table in seated)
+                {
+                    table.AddViewer(connection);
+                }
                 Bind(connection, account);
+                foreach (Table table in seated)
+                {
+                    table.Resync(connection, account);
+                }
             }
         }
 

@@ -166,6 +166,11 @@ namespace PokerServer
             return seats.FirstOrDefault(s => s != null && s.User == user);
         }
 
+        public bool HasSeat(Account user)
+        {
+            return SeatOf(user) != null;
+        }
+
         // The hand player of a seat when that seat is still in the running hand.
         private HandPlayer InHand(Seat seat)
         {
@@ -189,6 +194,11 @@ namespace PokerServer
                     msg.Write((byte)seat.Index);
                     msg.Write(!online);
                     SendToViewers(msg);
+                    // The others paused its countdown: back, it shows the time the turn has left.
+                    if (online && hand != null && hand.Acting == seat.Index)
+                    {
+                        SendToViewers(DecisionTimerMessage(seat));
+                    }
                 }
             }
         }
@@ -691,7 +701,7 @@ namespace PokerServer
             msg.Write(seat.SittingOut);
         }
 
-        private void Resync(NetConnection connection, Account user)
+        public void Resync(NetConnection connection, Account user)
         {
             TableState state = State;
             List<Pot> pots = hand != null ? Pots(false) : new List<Pot>();
@@ -723,14 +733,17 @@ namespace PokerServer
             }
             server.Send(connection, msg);
 
-            // The asker's own cards, and its turn when it is to act.
+            // The asker's own cards, the countdown of the seat to act, and the asker's turn when it is to act.
             HandPlayer player = InHand(SeatOf(user));
             if (player != null)
             {
                 server.Send(connection, CardsMessage(player));
-                if (hand.Acting == player.Seat.Index)
+            }
+            if (hand != null && hand.Acting >= 0)
+            {
+                server.Send(connection, DecisionTimerMessage(hand.Players[hand.Acting].Seat));
+                if (player != null && hand.Acting == player.Seat.Index)
                 {
-                    server.Send(connection, DecisionTimerMessage(player.Seat));
                     server.Send(connection, ActionRequestMessage(player));
                 }
             }
