@@ -206,7 +206,7 @@ public class SeatController : MonoBehaviour
 
     public void SetImagesEnabled(bool enabled)
     {
-        foreach (Image image in GetComponentsInChildren<Image>())
+        foreach (Image image in GetComponentsInChildren<Image>(true))
         {
             image.enabled = enabled;
         }

@@ -291,4 +291,22 @@ public class HandTests
             Assert.Equal(table.ExitButton.colors.normalColor, game.Manager.TableLinks[1].GetComponent<Button>().colors.normalColor);
         }
     }
+
+    [Fact]
+    public void OwnCardsFoldedBehindShowInTheNextHandAfterASwitch()
+    {
+        using (Game game = new Game())
+        {
+            Bot bob;
+            TableController table = SeatBoth(game, 1, out bob);
+            TableTests.Open(2);
+            Assert.True(Game.Until(() => UsersTurn(table)));
+            Game.Click("Table_1/FoldButton");
+            Assert.True(Game.Until(() => !table.Seats[0].Cards.activeSelf));
+            Game.Click("TableLink_1");
+            // The next hand deals them again.
+            Assert.True(Game.Until(() => table.Seats[0].Cards.activeSelf));
+            Assert.All(table.Seats[0].CardImages.Where(i => i.gameObject.activeSelf), i => Assert.True(i.enabled));
+        }
+    }
 }
