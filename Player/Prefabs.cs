@@ -41,7 +41,7 @@ namespace Player
             entry.Stakes = Ui.Label(t, "Stakes", string.Empty, -100, 0, 200);
             entry.Limit = Ui.Label(t, "Limit", string.Empty, 120, 0, 200);
             entry.Players = Ui.Label(t, "Players", string.Empty, 320, 0, 100);
-            entry.Lock = Ui.Picture(t, "Lock", 480, 0, 30, 30);
+            entry.Lock = Ui.Placeholder(t, "Lock", 480, 0, 30, 30);
             return go;
         }
 
@@ -75,7 +75,7 @@ namespace Player
             entry.IDText = Ui.Label(t, "IDText", string.Empty, -90, 25, 180, 30);
             entry.TitleText = Ui.Label(t, "TitleText", string.Empty, -90, 0, 180, 30);
             entry.DateText = Ui.Label(t, "DateText", string.Empty, -90, -25, 180, 30);
-            entry.ActiveIndicator = Ui.Picture(t, "ActiveIndicator", -185, 0, 10, 90).gameObject;
+            entry.ActiveIndicator = Ui.Placeholder(t, "ActiveIndicator", -185, 0, 10, 90).gameObject;
             entry.CardsHolder = Ui.Node("CardsHolder", t, 100, 20, 170, 40);
             entry.Cards = CardRow(entry.CardsHolder.transform, -60, 0, 0);
             entry.CardsHolder2 = Ui.Node("CardsHolder2", t, 100, -25, 170, 40);
@@ -158,7 +158,7 @@ namespace Player
             table.Card4Image_2 = board[8];
             table.Card5Image_2 = board[9];
 
-            table.DealerCoin = Ui.Picture(t, "DealerCoin", 0, -200, 40, 40, false).gameObject;
+            table.DealerCoin = Ui.Placeholder(t, "DealerCoin", 0, -200, 40, 40, false).gameObject;
 
             table.Seats = new SeatController[seatPlaces.Length];
 
@@ -247,7 +247,7 @@ namespace Player
             seat.SittingOutImage = Ui.Picture(t, "SittingOutImage", 0, 0, 220, 120, false).gameObject;
             Ui.Label(seat.SittingOutImage.transform, "Text", "SITTING OUT", 0, 0, 200);
             seat.TimerText = Ui.Label(t, "TimerText", string.Empty, 130, 40, 60, 40, false);
-            seat.BadConnectionImage = Ui.Picture(t, "BadConnectionImage", -130, 40, 40, 40, false);
+            seat.BadConnectionImage = Ui.Placeholder(t, "BadConnectionImage", -130, 40, 40, 40, false);
 
             GameObject box = Ui.Node("MessageBox", t, 0, 150, 240, 50, false);
             box.AddComponent<Image>();

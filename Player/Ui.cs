@@ -46,6 +46,14 @@ namespace Player
             return Node(name, parent, x, y, width, height, active).AddComponent<Image>();
         }
 
+        // No art ships: an image the scripts show and hide gets a blank placeholder named after it.
+        public static Image Placeholder(Transform parent, string name, float x, float y, float width, float height, bool active = true)
+        {
+            Image image = Picture(parent, name, x, y, width, height, active);
+            image.sprite = Sprite(name);
+            return image;
+        }
+
         public static Button Button(Transform parent, string name, string label, float x, float y, float width = 200, float height = 50, UnityAction onClick = null, bool active = true)
         {
             Button button = Node(name, parent, x, y, width, height, active).AddComponent<Button>();
