@@ -233,7 +233,7 @@ namespace UnityEngine
                     {
                         labels.Add(label);
                     }
-                    parts.Add("button " + Quote(label != null ? label.text : string.Empty) + Disabled(button));
+                    parts.Add("button " + Quote(label != null ? label.text : string.Empty) + Colour(button.colors.normalColor) + Disabled(button));
                 }
                 else if (component is Toggle toggle)
                 {
@@ -253,11 +253,11 @@ namespace UnityEngine
                 }
                 else if (component is Text label && !labels.Contains(label) && label.text.Trim().Length > 0 && Visible(label))
                 {
-                    parts.Add("text " + Quote(label.text));
+                    parts.Add("text " + Quote(label.text) + Colour(label.color));
                 }
                 else if (component is Image image && image.sprite != null && Visible(image))
                 {
-                    parts.Add("image " + image.sprite.name);
+                    parts.Add("image " + image.sprite.name + Colour(image.color));
                 }
             }
             return parts;
@@ -268,6 +268,17 @@ namespace UnityEngine
         {
             CanvasRenderer renderer = graphic.canvasRenderer;
             return graphic.color.a > 0f && (renderer == null || renderer.GetAlpha() > 0f);
+        }
+
+        // " #RRGGBB", with the alpha where it is under 1; white prints nothing.
+        private static string Colour(Color color)
+        {
+            if (color == Color.white)
+            {
+                return string.Empty;
+            }
+            string rgb = string.Format(" #{0:X2}{1:X2}{2:X2}", (int)Math.Round(color.r * 255), (int)Math.Round(color.g * 255), (int)Math.Round(color.b * 255));
+            return color.a < 1f ? rgb + ((int)Math.Round(color.a * 255)).ToString("X2") : rgb;
         }
 
         private static string Disabled(Selectable selectable)
