@@ -51,6 +51,10 @@ public class Client : MonoBehaviour {
         // If there is no cablea connected, return
         if (cantConnect)
             return;
+
+        // A new client replaces the last one, which would otherwise keep its socket and thread
+        if (client != null)
+            client.Shutdown("reconnect");
             
         if (useIPv4)
         {
@@ -168,7 +172,7 @@ public class Client : MonoBehaviour {
 
     public void RegisterAccount(string username, string password, string email, string firstname, string phone)
     {
-        if (client == null)
+        if (client == null || client.ServerConnection == null)
             return;
 
         // Signing up
@@ -291,6 +295,7 @@ public class Client : MonoBehaviour {
                         Debug.Log("Disconnected");
                         clientManager.ConnectionNotice.Hidden = false;
                         clientManager.ConnectionText.text = "TRYING TO CONNECT";
+                        CancelInvoke("Connect");
                         InvokeRepeating("Connect", 1f, reconnectDelay);
 
                         foreach (KeyValuePair<int, GameObject> table in clientManager.OpenTables)
@@ -355,8 +360,9 @@ public class Client : MonoBehaviour {
                         om1.Write(GlobalVars.Instance.AccName);
                         om1.Write(GlobalVars.Instance.AccPw);
                         om1.Write(deviceID);
+                        om1.Encrypt(new NetTripleDESEncryption(msg.SenderConnection.Peer, encryptionKey));
 
-                        client.SendMessage(om1, NetDeliveryMethod.ReliableOrdered);
+                        client.SendMessage(om1, NetDeliveryMethod.ReliableOrdered, encryptionChannel);
                     }
                     else if (msgContents == "S_LOGIN")
                     {

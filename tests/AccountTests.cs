@@ -26,6 +26,11 @@ public class AccountTests
             Assert.Equal("Please enter a valid email address.", RegError());
             Game.FillRegistration("annie", "password", "password", "a@b.org", "A");
             Assert.Equal("Please enter your full name.", RegError());
+
+            game.Server.Stop();
+            Game.RunFor(0.5f);
+            Game.FillRegistration("annie", "password", "password", "a@b.org", "Ann");
+            Assert.Equal("SIGN UP", Game.Text("RegButton"));
         }
     }
 

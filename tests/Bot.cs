@@ -26,7 +26,7 @@ public sealed class Bot
         Assert.True(Next(MessageType.RegisterAccountResponse).ReadBoolean());
         Send(1, MessageType.LoginResponse, name, "password", string.Empty);
         Next(MessageType.LoginResponse);
-        Send(0, MessageType.LoginResponse, name, "password", "device-" + name);
+        Send(1, MessageType.LoginResponse, name, "password", "device-" + name);
         NetIncomingMessage login = Next(MessageType.LoginResponse);
         Assert.True(login.ReadBoolean());
         Assert.Equal("S_LOGIN", login.ReadString());

@@ -1,5 +1,7 @@
 extern alias server;
 using System.Diagnostics;
+using System.Reflection;
+using Lidgren.Network;
 using UnityEngine;
 using Xunit;
 using server::PokerServer;
@@ -76,7 +78,12 @@ public class ConnectionTests
             Assert.True(Game.Until(() => Game.Text("ConnectionText") == "TRYING TO CONNECT"));
             Assert.False(Game.Find("ConnectionNotice").GetComponent<ConnectionNotice>().Hidden);
 
+            // Past the first check, so an earlier attempt would still be trying when the server returns.
+            Game.RunFor(4.5f);
             BringServerBack(game, port);
+            Game.RunFor(1);
+            NetServer net = (NetServer)typeof(GameServer).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Server);
+            Assert.Single(net.Connections);
         }
     }
 

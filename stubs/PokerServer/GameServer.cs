@@ -322,7 +322,11 @@ namespace PokerServer
             switch (type)
             {
                 case MessageType.LoginResponse:
-                    Login(msg, connection);
+                    // Passwords come encrypted only, as the shared facts say.
+                    if (msg.SequenceChannel == encryptionChannel)
+                    {
+                        Login(msg, connection);
+                    }
                     break;
 
                 case MessageType.RegisterAccountResponse:
