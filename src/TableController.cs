@@ -731,15 +731,19 @@ public class TableController : MonoBehaviour {
     IEnumerator DealTableCardsDelay(List<string> cards, float delay, bool dealAllCards) {
         yield return new WaitForSeconds(delay);
         if (dealAllCards) {
+            int upperCards = 0;
             for (int i = 0; i < cards.Count; i++) {
                 char first = cards[i][0];
                 cards[i] = cards[i].Remove(0, 1);
                 bool firstRow = first != 'n';
                 bool hideCard = first != 'l';
                 // Slots 0 to 4 of dealtCards and CardPositions are the first board, and slots 5 to
-                // 9 are the second. A card for the second board therefore targets position i + 5.
-                // It still animates CardImages[i].
-                var corou = TableCardAnimation(0.5f, CardImages[i], cards[i], hideCard, firstRow, hideCard ? i : i + 5);
+                // 9 are the second. As in SetTableCards, a second-board card skips the first-board
+                // cards counted so far, animates CardImages_2 and targets that index plus 5.
+                if (hideCard && firstRow) {
+                    upperCards++;
+                }
+                var corou = TableCardAnimation(0.5f, hideCard ? CardImages[i] : CardImages_2[i - upperCards], cards[i], hideCard, firstRow, hideCard ? i : i - upperCards + 5);
                 coroutines.Add(corou);
                 StartCoroutine(corou);
             }
@@ -1047,7 +1051,12 @@ public class TableController : MonoBehaviour {
     }
 
     public void ResetTableInvoke(float time) {
-        Invoke("ResetTable", time);
+        Invoke("ResetHand", time);
+    }
+
+    // Invoke calls only methods without parameters; the delayed reset clears the hand.
+    void ResetHand() {
+        ResetTable(false);
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -62,6 +63,24 @@ public class TableTests
             Assert.Equal(2, headsUp.Seats.Length);
             Assert.Equal(Rules.Holdem, headsUp.Rules);
             Assert.Equal("2", Game.Text("TopBar/TableLink_1"));
+        }
+    }
+
+    [Fact]
+    public void AWholeRunItTwiceBoardFillsBothRowsAndADelayedResetClearsIt()
+    {
+        using (Game game = new Game())
+        {
+            Game.SignUpAndLogIn("alice");
+            TableController table = Open(1);
+            table.DealTableCards(new List<string> { "uas", "uks", "uqs", "ujs", "u10s", "l2h", "l3h", "l4h", "l5h", "l6h" }, 0, true);
+            Game.RunFor(0.6f);
+            Assert.Equal("Cards/Community/6h", table.Card5Image_2.sprite.name);
+            Assert.Equal(table.CardPositions[9].position, table.Card5Image_2.transform.position);
+
+            table.ResetTableInvoke(0.1f);
+            Game.RunFor(0.3f);
+            Assert.False(table.Card5Image_2.gameObject.activeSelf);
         }
     }
 
