@@ -33,8 +33,7 @@ public class TableEntryController : MonoBehaviour, IPointerEnterHandler, IPointe
 			OnClick();
 		});
 
-		// SetInactive does not touch the button, so a call made before Start takes effect only
-		// here.
+		// Entries made inactive stay unclickable.
 		if (!active) buttonComponent.interactable = false;
 
 		client = GameObject.Find("Client").GetComponent<Client>().NetClient;
@@ -96,6 +95,7 @@ public class TableEntryController : MonoBehaviour, IPointerEnterHandler, IPointe
 		if (Players.text == "2/2" || Players.text == "5/5") Players.color = new Color(0.611f, 0.098f, 0.094f, 0.4f);
 		else Players.color = new Color(0.439f, 0.541f, 0.168f, 0.4f);
 
+		GetComponent<Button>().interactable = false;
 		active = false;
 	}
 

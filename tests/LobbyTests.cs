@@ -64,9 +64,16 @@ public class LobbyTests
         {
             Game.SignUpAndLogIn("alice");
             Assert.True(Game.Until(() => Game.Shows("TableEntryLink_2")));
+            // The lists in flight arrive first, so the entry that dims is the one on screen.
+            Game.RunFor(1);
             Game.Click("TableEntryLink_1");
             Game.Click("GoToTableButton");
             Assert.True(Game.Until(() => Game.Shows("Table_1")));
+            Game.RunFor(0.3f);
+            Game.Click("LobbyButton");
+            Game.Click("TableEntryLink_1");
+            Assert.False(game.Manager.GoToTableButton.interactable);
+            Game.Click("TableLink_1");
 
             Bot bot = game.NewBot("bob");
             bot.Send(0, MessageType.BuyinToTable, 2, (byte)0, 100.0);
