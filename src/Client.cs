@@ -461,28 +461,28 @@ public class Client : MonoBehaviour {
                 for (int i = 0; i < tableCount; i++)
                 {
                     int id = msg.ReadInt32();
-                    byte rules = msg.ReadByte();
-                    byte limit = msg.ReadByte();
+                    Rules rules = (Rules)msg.ReadByte();
+                    Limit limit = (Limit)msg.ReadByte();
                     string name = msg.ReadString();
-                    double smallBind = msg.ReadDouble();
-                    double bigBind = msg.ReadDouble();
-                    int partSize = msg.ReadInt32();
+                    double smallBlind = msg.ReadDouble();
+                    double bigBlind = msg.ReadDouble();
+                    int activePlayers = msg.ReadInt32();
                     int maxPlayers = msg.ReadInt32();
                     bool passwordProtected = msg.ReadBoolean();
 
-                    GameObject entry = Instantiate(clientManager.TableEntry) as GameObject;
+                    GameObject entry = Instantiate(clientManager.TableEntry);
                     TableEntryController entryController = entry.GetComponent<TableEntryController>();
 
                     entryController.Index = id;
                     entryController.MaxPlayers = maxPlayers;
                     entryController.Name.text = name.ToUpper();
                     entryController.PasswordProtected = passwordProtected;
-                    entryController.Stakes.text = smallBind + "/" + bigBind;
-                    entryController.Players.text = partSize + "/" + maxPlayers;
-                    entryController.ActivePlayers = partSize;
+                    entryController.Stakes.text = smallBlind + "/" + bigBlind;
+                    entryController.Players.text = activePlayers + "/" + maxPlayers;
+                    entryController.ActivePlayers = activePlayers;
                     entryController.ResetColor();
 
-                    if (partSize > 0)
+                    if (activePlayers > 0)
                     {
                         // List the open tables
                         openTables.Add(entryController);
@@ -498,25 +498,25 @@ public class Client : MonoBehaviour {
                     }
 
                     switch(limit) {
-                        case 0:
+                        case Limit.NoLimit:
                             entryController.Limit.text = "NO LIMIT";
                             break;
-                        case 1:
+                        case Limit.PotLimit:
                             entryController.Limit.text = "POT LIMIT";
                             break;
                     }
 
                     switch (rules)
                     {
-                        case 0:
+                        case Rules.Holdem:
                             entry.transform.SetParent(clientManager.HoldemTablesContent.transform);                            
                             break;
 
-                        case 1:
+                        case Rules.Omaha4:
                             entry.transform.SetParent(clientManager.Omaha4TablesContent.transform);                            
                             break;
 
-                        case 2:
+                        case Rules.Omaha5:
                             entry.transform.SetParent(clientManager.Omaha5TablesContent.transform);
                             break;
                     }
@@ -537,11 +537,11 @@ public class Client : MonoBehaviour {
                     Destroy(child.gameObject);
                 }
 
-                int s = msg.ReadInt32();
-                for (int i = 0; i < s; i++)
+                int userCount = msg.ReadInt32();
+                for (int i = 0; i < userCount; i++)
                 {
                     string playerName = msg.ReadString();
-                    GameObject userEntry = Instantiate(clientManager.UserEntry) as GameObject;
+                    GameObject userEntry = Instantiate(clientManager.UserEntry);
                     userEntry.GetComponent<Text>().text = playerName;
                     userEntry.transform.SetParent(clientManager.UserList.transform);
                     userEntry.transform.localScale = Vector3.one;
@@ -933,7 +933,7 @@ public class Client : MonoBehaviour {
                 int callTableID = msg.ReadInt32();
                 int actionHandIDCall = msg.ReadInt32();
                 byte callSeatIndex = msg.ReadByte();
-                float callBolt = (float)msg.ReadDouble();
+                float callAmount = (float)msg.ReadDouble();
                 float chipsLeftCall = (float)msg.ReadDouble();
 
                 if (!clientManager.OpenTables.ContainsKey(callTableID))
@@ -950,13 +950,13 @@ public class Client : MonoBehaviour {
                     return;
                 }
 
-                callTable.HighestBet = callBolt;
-                callTable.Seats[callSeatIndex].RaiseBet(callBolt);
+                callTable.HighestBet = callAmount;
+                callTable.Seats[callSeatIndex].RaiseBet(callAmount);
                 callTable.Seats[callSeatIndex].SetChips(chipsLeftCall);
                 callTable.Seats[callSeatIndex].StopTimer();
 
                 string callingPlayer = callTable.Seats[callSeatIndex].PlayerNameString;
-                callTable.ChatController.AddMessage(callingPlayer.ToUpper() + " called (<color=#abd32f>" + Math.Round(callBolt, 2) + "</color>)", true);
+                callTable.ChatController.AddMessage(callingPlayer.ToUpper() + " called (<color=#abd32f>" + Math.Round(callAmount, 2) + "</color>)", true);
 
                 if (GlobalVars.Instance.CurrentTable == callTableID)
                 {
@@ -1085,7 +1085,7 @@ public class Client : MonoBehaviour {
 
                 float potTotal = (float)msg.ReadDouble();
                 bool combinePots = msg.ReadBoolean();
-                byte pauseTime = msg.ReadByte();
+                byte winMessageCount = msg.ReadByte();
                 byte winningRank = msg.ReadByte();
                 int awardCount = msg.ReadInt32();
 
@@ -1140,7 +1140,7 @@ public class Client : MonoBehaviour {
                 pdTableController.RoundAction = false;
 
                 // Further distribution metadata
-                for (int i = 0; i < pauseTime; i++)
+                for (int i = 0; i < winMessageCount; i++)
                 {
                     string winMessage = msg.ReadString();
 
@@ -1280,62 +1280,62 @@ public class Client : MonoBehaviour {
                 break;
 
             case MessageType.Cards:
-                int offerTableID = msg.ReadInt32();                
-                int offerHandID = msg.ReadInt32();
-                byte offerGameMode = msg.ReadByte();
-                byte offerSeatID = msg.ReadByte();
-                bool offerCards = msg.ReadBoolean();
+                int cardsTableID = msg.ReadInt32();                
+                int cardsHandID = msg.ReadInt32();
+                Rules cardsGameMode = (Rules)msg.ReadByte();
+                byte cardsSeatID = msg.ReadByte();
+                bool cardsIncluded = msg.ReadBoolean();
 
-                if (!clientManager.OpenTables.ContainsKey(offerTableID) || !offerCards)
+                if (!clientManager.OpenTables.ContainsKey(cardsTableID) || !cardsIncluded)
                     return;
 
-                TableController offerTable = clientManager.OpenTables[offerTableID].GetComponent<TableController>();
+                TableController cardsTable = clientManager.OpenTables[cardsTableID].GetComponent<TableController>();
 
-                if (offerHandID != offerTable.HandID)
+                if (cardsHandID != cardsTable.HandID)
                 {
-                    if (offerHandID > offerTable.HandID)
+                    if (cardsHandID > cardsTable.HandID)
                     {
-                        offerTable.RequestResync();
+                        cardsTable.RequestResync();
                     }
                     return;
                 }
 
-                int offerNumberOfCards = 0;
-                if (offerGameMode == 0)
+                int holeCardCount = 0;
+                if (cardsGameMode == Rules.Holdem)
                 {
-                    offerNumberOfCards = 2;
+                    holeCardCount = 2;
                 }
-                else if (offerGameMode == 1)
+                else if (cardsGameMode == Rules.Omaha4)
                 {
-                    offerNumberOfCards = 4;
+                    holeCardCount = 4;
                 }
-                else if (offerGameMode == 2)
+                else if (cardsGameMode == Rules.Omaha5)
                 {
-                    offerNumberOfCards = 5;
+                    holeCardCount = 5;
                 }
 
-                var dealt = GetCardStrings(offerNumberOfCards, msg, false);
-                if (offerGameMode == 0)
+                var dealt = GetCardStrings(holeCardCount, msg, false);
+                if (cardsGameMode == Rules.Holdem)
                 {
-                    offerTable.Seats[offerSeatID].SetCardsHoldem(dealt[0], dealt[1]);
+                    cardsTable.Seats[cardsSeatID].SetCardsHoldem(dealt[0], dealt[1]);
                 }
-                else if (offerGameMode == 1)
+                else if (cardsGameMode == Rules.Omaha4)
                 {
-                    offerTable.Seats[offerSeatID].SetCardsOmaha4(dealt[0], dealt[1], dealt[2], dealt[3]);
+                    cardsTable.Seats[cardsSeatID].SetCardsOmaha4(dealt[0], dealt[1], dealt[2], dealt[3]);
                 }
-                else if (offerGameMode == 2)
+                else if (cardsGameMode == Rules.Omaha5)
                 {
-                    offerTable.Seats[offerSeatID].SetCardsOmaha5(dealt[0], dealt[1], dealt[2], dealt[3], dealt[4]);
+                    cardsTable.Seats[cardsSeatID].SetCardsOmaha5(dealt[0], dealt[1], dealt[2], dealt[3], dealt[4]);
                 }
 
                 // Enable fold/check buttons if it is not our position and we are not checking anything
-                if (offerSeatID == offerTable.SeatIndex && !offerTable.RoundAction && !offerTable.FoldCheckToggle.gameObject.activeInHierarchy
+                if (cardsSeatID == cardsTable.SeatIndex && !cardsTable.RoundAction && !cardsTable.FoldCheckToggle.gameObject.activeInHierarchy
                     && dealt.Count > 0)
                 {
                     Debug.Log("Cards: Enable fold/check");
-                    offerTable.FoldCheckToggle.isOn = false;
-                    offerTable.FoldCheckToggle.gameObject.SetActive(true);
-                    offerTable.FoldCheckButton.gameObject.SetActive(true);
+                    cardsTable.FoldCheckToggle.isOn = false;
+                    cardsTable.FoldCheckToggle.gameObject.SetActive(true);
+                    cardsTable.FoldCheckButton.gameObject.SetActive(true);
                 }
 
                 break;
@@ -1503,18 +1503,18 @@ public class Client : MonoBehaviour {
                 {
                     byte playerIndex = msg.ReadByte();
 
-                    var runagainResult = GetCardStrings(runTwiceCardCount, msg, false);
+                    var runTwiceSeatCards = GetCardStrings(runTwiceCardCount, msg, false);
                     if (runTwiceTableResult.Rules == Rules.Holdem)
                     {
-                        runTwiceTableResult.Seats[playerIndex].SetCardsHoldem(runagainResult[0], runagainResult[1]);
+                        runTwiceTableResult.Seats[playerIndex].SetCardsHoldem(runTwiceSeatCards[0], runTwiceSeatCards[1]);
                     }
                     else if (runTwiceTableResult.Rules == Rules.Omaha4)
                     {
-                        runTwiceTableResult.Seats[playerIndex].SetCardsOmaha4(runagainResult[0], runagainResult[1], runagainResult[2], runagainResult[3]);
+                        runTwiceTableResult.Seats[playerIndex].SetCardsOmaha4(runTwiceSeatCards[0], runTwiceSeatCards[1], runTwiceSeatCards[2], runTwiceSeatCards[3]);
                     }
                     else if (runTwiceTableResult.Rules == Rules.Omaha5)
                     {
-                        runTwiceTableResult.Seats[playerIndex].SetCardsOmaha5(runagainResult[0], runagainResult[1], runagainResult[2], runagainResult[3], runagainResult[4]);
+                        runTwiceTableResult.Seats[playerIndex].SetCardsOmaha5(runTwiceSeatCards[0], runTwiceSeatCards[1], runTwiceSeatCards[2], runTwiceSeatCards[3], runTwiceSeatCards[4]);
                     }
                 }
 
@@ -1614,7 +1614,7 @@ public class Client : MonoBehaviour {
 
                 if (handHistoryCount == 0)
                 {
-                    GameObject handOption = Instantiate(clientManager.HandHistoryPrefab) as GameObject;
+                    GameObject handOption = Instantiate(clientManager.HandHistoryPrefab);
                     HandHistoryController handController = handOption.GetComponent<HandHistoryController>();
 
                     // Set stuff
@@ -1633,7 +1633,7 @@ public class Client : MonoBehaviour {
                     HandHistoryController firstHand = null;
                     for (int i = 0; i < handHistoryCount; i++)
                     {
-                        GameObject handOption = Instantiate(clientManager.HandHistoryPrefab) as GameObject;
+                        GameObject handOption = Instantiate(clientManager.HandHistoryPrefab);
                         HandHistoryController handController = handOption.GetComponent<HandHistoryController>();
 
                         if (firstHand == null)
@@ -1965,17 +1965,17 @@ public class Client : MonoBehaviour {
                 resyncTableController.HandID = resyncTableHandID;
 
                 // Set table state/dealer etc
-                TableState offerState = (TableState) msg.ReadByte();
+                TableState resyncState = (TableState) msg.ReadByte();
 
                 int actionSeatIndex = msg.ReadInt32();
                 int dealerIndex = msg.ReadInt32();
 
                 // Get pot data
-                int offerPotTypeCount = msg.ReadInt32();
+                int resyncPotTypeCount = msg.ReadInt32();
 
                 // Read pot info
                 List<float> resyncPots = new List<float>();
-                for (int i = 0; i < offerPotTypeCount; i++)
+                for (int i = 0; i < resyncPotTypeCount; i++)
                 {
                     string potType = msg.ReadString();
                     float potPart = (float)msg.ReadDouble();
@@ -1984,7 +1984,7 @@ public class Client : MonoBehaviour {
                 }
                 float resyncPot = (float) msg.ReadDouble();
 
-                if (offerState != TableState.Pause && offerState != TableState.PreFlop)
+                if (resyncState != TableState.Pause && resyncState != TableState.PreFlop)
                 {
                     resyncTableController.SetPots(resyncPots, resyncPot);
                 }
@@ -1994,7 +1994,7 @@ public class Client : MonoBehaviour {
                 }
                 
                 
-                if (offerState != TableState.Pause)
+                if (resyncState != TableState.Pause)
                 {
                     resyncTableController.DealerIndex = dealerIndex;
                     resyncTableController.DealerCoin.SetActive(true);
@@ -2013,7 +2013,7 @@ public class Client : MonoBehaviour {
                     double currentBetSize = msg.ReadDouble();
 
                     SeatController resyncSeat = resyncTableController.Seats[i];
-                    if (offerState != TableState.Showdown && offerState != TableState.Pause)
+                    if (resyncState != TableState.Showdown && resyncState != TableState.Pause)
                     {
                         resyncSeat.SetBet((float)currentBetSize);
                     }
@@ -2025,13 +2025,13 @@ public class Client : MonoBehaviour {
                 {
                     byte seatIndex = msg.ReadByte();
                     string playerName = msg.ReadString();
-                    bool canShow = msg.ReadBoolean();
+                    bool disconnected = msg.ReadBoolean();
                     float playerChips = (float)msg.ReadDouble();
                     bool playerSittingOut = msg.ReadBoolean();
                     bool hasBigBlind = msg.ReadBoolean();
                     bool postBigBlind = msg.ReadBoolean();
                     bool playerCheckFold = msg.ReadBoolean();
-                    bool foldCheckCheck = msg.ReadBoolean();
+                    bool foldCheckEnabled = msg.ReadBoolean();
                     bool hasCards = msg.ReadBoolean();
 
                     // Set stuff
@@ -2043,8 +2043,8 @@ public class Client : MonoBehaviour {
                     seat.SetChips(playerChips);
                     seat.StopTimer();
                     seat.SetSittingOut(playerSittingOut);
-                    seat.BadConnectionImage.gameObject.SetActive(canShow);
-                    seat.Disconnected = canShow;
+                    seat.BadConnectionImage.gameObject.SetActive(disconnected);
+                    seat.Disconnected = disconnected;
 
                     if (seatIndex == resyncTableController.SeatIndex)
                     {
@@ -2070,7 +2070,7 @@ public class Client : MonoBehaviour {
                         // Enable fold/check buttons
                         if (seatIndex != actionSeatIndex)
                         {
-                            if (foldCheckCheck)
+                            if (foldCheckEnabled)
                             {
                                 Debug.Log("Resync: Enable fold/check");
                                 resyncTableController.FoldCheckToggle.gameObject.SetActive(true);
@@ -2078,7 +2078,7 @@ public class Client : MonoBehaviour {
                             }
                         }
 
-                        if (!foldCheckCheck)
+                        if (!foldCheckEnabled)
                         {
                             resyncTableController.FoldCheckToggle.gameObject.SetActive(false);
                             resyncTableController.FoldCheckButton.gameObject.SetActive(false);
@@ -2094,9 +2094,9 @@ public class Client : MonoBehaviour {
                         bool sittingOut = msg.ReadBoolean();
                         float defaultBet = (float) msg.ReadDouble();
 
-                        if (offerState != TableState.Pause)
+                        if (resyncState != TableState.Pause)
                         {
-                            if (offerState != TableState.Showdown)
+                            if (resyncState != TableState.Showdown)
                             {
                                 seat.SetBet(defaultBet);
                             }
@@ -2110,10 +2110,10 @@ public class Client : MonoBehaviour {
                     }                    
                 }
 
-                if (offerState != TableState.Pause)
+                if (resyncState != TableState.Pause)
                 {
                     int currPlayer = msg.ReadByte();
-                    if (offerState != TableState.Showdown)
+                    if (resyncState != TableState.Showdown)
                     {
                         SeatController resyncActionSeat = resyncTableController.Seats[currPlayer];
                         resyncActionSeat.PlayActionAnimation = true;
@@ -2289,8 +2289,7 @@ public class Client : MonoBehaviour {
         float playerChips = playerController.GetChips();
         float playerBet = playerController.GetBet();
 
-        float minBet = 0.0f;
-        minBet = (float)(tableController.HighestBet * 2) - validRaise;
+        float minBet = (float)(tableController.HighestBet * 2) - validRaise;
 
         if (tableController.Limit == Limit.PotLimit)
         {
@@ -2404,7 +2403,7 @@ public class Client : MonoBehaviour {
             bool hasBigBlind = msg.ReadBoolean();
             bool postBigBlind = msg.ReadBoolean();
             bool checkFold = msg.ReadBoolean();
-            bool foldCheckCheck = msg.ReadBoolean();
+            bool foldCheckEnabled = msg.ReadBoolean();
 
             byte dealerIndex = msg.ReadByte();
             byte seatIndex = msg.ReadByte();
@@ -2424,7 +2423,7 @@ public class Client : MonoBehaviour {
 
             if (seatIndex != dealerIndex || checkFold)
             {
-                if (foldCheckCheck)
+                if (foldCheckEnabled)
                 {
                     Debug.Log("ConnectToTable: Enable fold/check");
                     tableController.FoldCheckToggle.gameObject.SetActive(true);
@@ -2432,7 +2431,7 @@ public class Client : MonoBehaviour {
                 }                
             }
 
-            if (!foldCheckCheck)
+            if (!foldCheckEnabled)
             {
                 tableController.FoldCheckToggle.gameObject.SetActive(false);
                 tableController.FoldCheckButton.gameObject.SetActive(false);
@@ -2496,7 +2495,7 @@ public class Client : MonoBehaviour {
         {
             byte seatIndex = msg.ReadByte();
             string playerName = msg.ReadString();
-            bool canShow = msg.ReadBoolean();
+            bool disconnected = msg.ReadBoolean();
             float playerChips = (float)msg.ReadDouble();
             bool playerSittingOut = msg.ReadBoolean();
             bool hasCards = msg.ReadBoolean();
@@ -2511,8 +2510,8 @@ public class Client : MonoBehaviour {
                 seat.BuyinButton.SetActive(false);
                 seat.Chips.SetActive(true);
                 seat.SetChips(playerChips);
-                seat.BadConnectionImage.gameObject.SetActive(canShow);
-                seat.Disconnected = canShow;
+                seat.BadConnectionImage.gameObject.SetActive(disconnected);
+                seat.Disconnected = disconnected;
                 seat.SetSittingOut(playerSittingOut);
 
                 if (tableController.SeatIndex == seatIndex && playerSittingOut)
