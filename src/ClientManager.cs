@@ -185,7 +185,7 @@ public class ClientManager : MonoBehaviour
     {
         NetOutgoingMessage om = Client.NetClient.CreateMessage();
 
-        om.Write((byte)45);
+        om.Write((byte)MessageType.Logout);
 
         Client.NetClient.SendMessage(om, NetDeliveryMethod.ReliableOrdered);
     }
@@ -196,7 +196,7 @@ public class ClientManager : MonoBehaviour
         {
             NetOutgoingMessage om = Client.NetClient.CreateMessage();
 
-            om.Write((byte)4);
+            om.Write((byte)MessageType.TableList);
 
             Client.NetClient.SendMessage(om, NetDeliveryMethod.ReliableOrdered);
         }
@@ -217,7 +217,7 @@ public class ClientManager : MonoBehaviour
             else
             {
                 NetOutgoingMessage om = Client.NetClient.CreateMessage();
-                om.Write((byte)6);
+                om.Write((byte)MessageType.ConnectToTable);
                 om.Write(GlobalVars.Instance.SelectedTable);
                 om.Write(string.Empty);
                 Client.NetClient.SendMessage(om, NetDeliveryMethod.ReliableOrdered);
@@ -234,7 +234,7 @@ public class ClientManager : MonoBehaviour
         else
         {
             NetOutgoingMessage om = Client.NetClient.CreateMessage();
-            om.Write((byte)6);
+            om.Write((byte)MessageType.ConnectToTable);
             om.Write(GlobalVars.Instance.SelectedTable);
             om.Write(password);
             Client.NetClient.SendMessage(om, NetDeliveryMethod.ReliableOrdered);
@@ -318,7 +318,7 @@ public class ClientManager : MonoBehaviour
         {
             var om = Client.NetClient.CreateMessage();
 
-            om.Write((byte)9);
+            om.Write((byte)MessageType.ExitTable);
             om.Write(GlobalVars.Instance.CurrentTable);
             om.Write(true);
 
@@ -354,7 +354,7 @@ public class ClientManager : MonoBehaviour
         {
             var om = Client.NetClient.CreateMessage();
 
-            om.Write((byte)9);
+            om.Write((byte)MessageType.ExitTable);
             om.Write(GlobalVars.Instance.CurrentTable);
             om.Write(false);
 
@@ -370,7 +370,7 @@ public class ClientManager : MonoBehaviour
         {
             var om = Client.NetClient.CreateMessage();
 
-            om.Write((byte)42);
+            om.Write((byte)MessageType.TipDealer);
             om.Write(GlobalVars.Instance.CurrentTable);
 
             Client.NetClient.SendMessage(om, NetDeliveryMethod.ReliableOrdered);
@@ -403,7 +403,7 @@ public class ClientManager : MonoBehaviour
     {
         var om = Client.NetClient.CreateMessage();
 
-        om.Write((byte)7);
+        om.Write((byte)MessageType.BuyinToTable);
         om.Write(GlobalVars.Instance.CurrentTable);
         om.Write((byte)seatIndex);
         om.Write((double)amount);
@@ -415,7 +415,7 @@ public class ClientManager : MonoBehaviour
     {
         var om = Client.NetClient.CreateMessage();
 
-        om.Write((byte)43);
+        om.Write((byte)MessageType.RefillChipsRequest);
         om.Write(GlobalVars.Instance.CurrentTable);
         om.Write((double)amount);
 
@@ -425,7 +425,7 @@ public class ClientManager : MonoBehaviour
     public void SendChatMessage(string message, int tableIndex)
     {
         var om = Client.NetClient.CreateMessage();
-        om.Write((byte)12);
+        om.Write((byte)MessageType.ChatMessage);
         om.Write(tableIndex);
         om.Write(message);
         Client.NetClient.SendMessage(om, NetDeliveryMethod.ReliableOrdered);
@@ -578,7 +578,7 @@ public class ClientManager : MonoBehaviour
         AutoRefreshTables(10f);
 
         NetOutgoingMessage om = Client.NetClient.CreateMessage();
-        om.Write((byte)36);
+        om.Write((byte)MessageType.CreditsRequest);
         Client.NetClient.SendMessage(om, NetDeliveryMethod.ReliableOrdered);
     }
 
