@@ -495,12 +495,11 @@ public class TableController : MonoBehaviour {
         }
     }
     void OnMinBetButtonClick() {
-        float minBet = 0;
         float currentChips = Seats[SeatIndex].GetChips();
         // The minimum raise is set as HighestBet * 2 - ValidRaise, less what this seat has already
         // put in. For example, HighestBet 10, ValidRaise 5 and an own bet of 2 gives 13. The
         // result is capped at the seat's chips.
-        minBet = (float)(HighestBet * 2 - ValidRaise) - Seats[SeatIndex].GetBet();
+        float minBet = (float)(HighestBet * 2 - ValidRaise) - Seats[SeatIndex].GetBet();
         if (minBet > currentChips) {
             BetSlider.value = currentChips;
         }
@@ -689,21 +688,21 @@ public class TableController : MonoBehaviour {
         CancelAnimations = true;
         int upperCards = 0;
         // Each entry is a one-character prefix followed by the texture name under CARDS_FOLDER. A
-        // prefix of 'n' clears firstRow. A prefix of 'l' sends the card to the second board. Any
+        // prefix of 'n' clears runItTwice. A prefix of 'l' sends the card to the second board. Any
         // other prefix puts the card on the first board at the same index.
         for (int i = 0; i < cards.Count; i++) {
             char first = cards[i][0];
             cards[i] = cards[i].Remove(0, 1);
-            bool firstRow = first != 'n';
-            bool hideCard = first != 'l';
+            bool runItTwice = first != 'n';
+            bool firstRow = first != 'l';
             Texture2D cardTexture = (Texture2D)Resources.Load(CARDS_FOLDER + "/" + cards[i]);
-            if (hideCard) {
+            if (firstRow) {
                 CardImages[i].sprite = Sprite.Create(cardTexture, new Rect(0, 0, cardTexture.width, cardTexture.height), new Vector2(0.5f, 0.5f));
                 CardImages[i].transform.gameObject.SetActive(true);
-                var v3 = new Vector3(CardImages[i].transform.position.x, CardImages[i].transform.position.y, CardImages[i].transform.position.z);
-                // Cards not in the first row are moved to mid-screen height. Only first-row cards
+                var v3 = CardImages[i].transform.position;
+                // Cards of a single board are moved to mid-screen height. Only upper-board cards
                 // are counted in upperCards.
-                if (!firstRow) {
+                if (!runItTwice) {
                     v3.y = Screen.height / 2;
                 }
                 else {
@@ -735,15 +734,15 @@ public class TableController : MonoBehaviour {
             for (int i = 0; i < cards.Count; i++) {
                 char first = cards[i][0];
                 cards[i] = cards[i].Remove(0, 1);
-                bool firstRow = first != 'n';
-                bool hideCard = first != 'l';
+                bool runItTwice = first != 'n';
+                bool firstRow = first != 'l';
                 // Slots 0 to 4 of dealtCards and CardPositions are the first board, and slots 5 to
                 // 9 are the second. As in SetTableCards, a second-board card skips the first-board
                 // cards counted so far, animates CardImages_2 and targets that index plus 5.
-                if (hideCard && firstRow) {
+                if (firstRow && runItTwice) {
                     upperCards++;
                 }
-                var corou = TableCardAnimation(0.5f, hideCard ? CardImages[i] : CardImages_2[i - upperCards], cards[i], hideCard, firstRow, hideCard ? i : i - upperCards + 5);
+                var corou = TableCardAnimation(0.5f, firstRow ? CardImages[i] : CardImages_2[i - upperCards], cards[i], firstRow, runItTwice, firstRow ? i : i - upperCards + 5);
                 coroutines.Add(corou);
                 StartCoroutine(corou);
             }
@@ -1154,18 +1153,18 @@ public class TableController : MonoBehaviour {
 
                 // Player1's original layout is saved before it is overwritten, so Player5 can take
                 // it at the end of the pass.
-                Vector3 SeatPos1 = playerobj.transform.position;
-                Vector3 SeatPos2 = coinpos.transform.position;
-                Vector3 SeatPos3 = playerbet.transform.position;
-                Vector3 SeatPos4 = playerbetpos.transform.position;
+                Vector3 seatPosition = playerobj.transform.position;
+                Vector3 coinPosition = coinpos.transform.position;
+                Vector3 betPosition = playerbet.transform.position;
+                Vector3 betAnchorPosition = playerbetpos.transform.position;
 
-                Vector2 SeatPivot1 = playerrect.pivot;
-                Vector2 SeatPivot2 = playerrect.anchorMin;
-                Vector2 SeatPivot3 = playerrect.anchorMax;
-                Vector2 SeatPivot4 = playerrect.offsetMin;
-                Vector2 SeatPivot5 = playerrect.offsetMax;
-                Vector2 SeatPivot6 = playerbetrect.pivot;
-                Vector2 SeatPivot7 = pbetpos.pivot;
+                Vector2 seatPivot = playerrect.pivot;
+                Vector2 seatAnchorMin = playerrect.anchorMin;
+                Vector2 seatAnchorMax = playerrect.anchorMax;
+                Vector2 seatOffsetMin = playerrect.offsetMin;
+                Vector2 seatOffsetMax = playerrect.offsetMax;
+                Vector2 betPivot = playerbetrect.pivot;
+                Vector2 betAnchorPivot = pbetpos.pivot;
 
                 playerrect.pivot = playerrect2.pivot;
                 playerbetrect.pivot = playerbetrect2.pivot;
@@ -1215,17 +1214,17 @@ public class TableController : MonoBehaviour {
                 playerbet4.transform.position = playerbet5.transform.position;
                 playerbetpos4.transform.position = playerbetpos5.transform.position;
 
-                playerrect5.pivot = SeatPivot1;
-                pbetpos5.pivot = SeatPivot7;
-                playerrect5.anchorMin = SeatPivot2;
-                playerrect5.anchorMax = SeatPivot3;
-                playerrect5.offsetMin = SeatPivot4;
-                playerrect5.offsetMax = SeatPivot5;
-                playerbetrect5.pivot = SeatPivot6;
-                playerobj5.transform.position = SeatPos1;
-                coinpos5.transform.position = SeatPos2;
-                playerbet5.transform.position = SeatPos3;
-                playerbetpos5.transform.position = SeatPos4;
+                playerrect5.pivot = seatPivot;
+                pbetpos5.pivot = betAnchorPivot;
+                playerrect5.anchorMin = seatAnchorMin;
+                playerrect5.anchorMax = seatAnchorMax;
+                playerrect5.offsetMin = seatOffsetMin;
+                playerrect5.offsetMax = seatOffsetMax;
+                playerbetrect5.pivot = betPivot;
+                playerobj5.transform.position = seatPosition;
+                coinpos5.transform.position = coinPosition;
+                playerbet5.transform.position = betPosition;
+                playerbetpos5.transform.position = betAnchorPosition;
 
                 // seatsMoved records the number of passes, so ResetSeats can run the same number
                 // of reverse passes.
@@ -1288,18 +1287,18 @@ public class TableController : MonoBehaviour {
             RectTransform playerbetrect5 = playerbet5.GetComponent<RectTransform>();
             RectTransform pbetpos5 = playerbetpos5.GetComponent<RectTransform>();
 
-            Vector3 SeatPos1 = playerobj5.transform.position;
-            Vector3 SeatPos2 = coinpos5.transform.position;
-            Vector3 SeatPos3 = playerbet5.transform.position;
-            Vector3 SeatPos4 = playerbetpos5.transform.position;
+            Vector3 seatPosition = playerobj5.transform.position;
+            Vector3 coinPosition = coinpos5.transform.position;
+            Vector3 betPosition = playerbet5.transform.position;
+            Vector3 betAnchorPosition = playerbetpos5.transform.position;
 
-            Vector2 SeatPivot1 = playerrect5.pivot;
-            Vector2 SeatPivot6 = playerbetrect5.pivot;
-            Vector2 SeatPivot7 = pbetpos5.pivot;
-            Vector2 SeatPivot2 = playerrect5.anchorMin;
-            Vector2 SeatPivot3 = playerrect5.anchorMax;
-            Vector2 SeatPivot4 = playerrect5.offsetMin;
-            Vector2 SeatPivot5 = playerrect5.offsetMax;
+            Vector2 seatPivot = playerrect5.pivot;
+            Vector2 betPivot = playerbetrect5.pivot;
+            Vector2 betAnchorPivot = pbetpos5.pivot;
+            Vector2 seatAnchorMin = playerrect5.anchorMin;
+            Vector2 seatAnchorMax = playerrect5.anchorMax;
+            Vector2 seatOffsetMin = playerrect5.offsetMin;
+            Vector2 seatOffsetMax = playerrect5.offsetMax;
             playerrect5.pivot = playerrect4.pivot;
             playerrect5.anchorMin = playerrect4.anchorMin;
             playerrect5.anchorMax = playerrect4.anchorMax;
@@ -1348,17 +1347,17 @@ public class TableController : MonoBehaviour {
             playerbet2.transform.position = playerbet.transform.position;
             playerbetpos2.transform.position = playerbetpos.transform.position;
 
-            playerrect.pivot = SeatPivot1;
-            playerrect.anchorMin = SeatPivot2;
-            playerrect.anchorMax = SeatPivot3;
-            playerrect.offsetMin = SeatPivot4;
-            playerrect.offsetMax = SeatPivot5;
-            playerbetrect.pivot = SeatPivot6;
-            pbetpos.pivot = SeatPivot7;
-            playerobj.transform.position = SeatPos1;
-            coinpos.transform.position = SeatPos2;
-            playerbet.transform.position = SeatPos3;
-            playerbetpos.transform.position = SeatPos4;
+            playerrect.pivot = seatPivot;
+            playerrect.anchorMin = seatAnchorMin;
+            playerrect.anchorMax = seatAnchorMax;
+            playerrect.offsetMin = seatOffsetMin;
+            playerrect.offsetMax = seatOffsetMax;
+            playerbetrect.pivot = betPivot;
+            pbetpos.pivot = betAnchorPivot;
+            playerobj.transform.position = seatPosition;
+            coinpos.transform.position = coinPosition;
+            playerbet.transform.position = betPosition;
+            playerbetpos.transform.position = betAnchorPosition;
         }
         seatsMoved = 0;
     }
@@ -1418,8 +1417,8 @@ public class TableController : MonoBehaviour {
     /// </summary>
     IEnumerator TableCardAnimation(float animationTime, Image cardImage, string cardString, bool firstRow, bool runItTwice, int cardIndex) {
         float time = 0;
-        Texture2D card1 = (Texture2D)Resources.Load(CARDS_FOLDER + "/" + cardString);
-        cardImage.sprite = Sprite.Create(card1, new Rect(0, 0, card1.width, card1.height), new Vector2(0.5f, 0.5f));
+        Texture2D cardTexture = (Texture2D)Resources.Load(CARDS_FOLDER + "/" + cardString);
+        cardImage.sprite = Sprite.Create(cardTexture, new Rect(0, 0, cardTexture.width, cardTexture.height), new Vector2(0.5f, 0.5f));
         cardImage.transform.gameObject.SetActive(true);
         
         var target = CardPositions[cardIndex].position;
