@@ -51,9 +51,7 @@ public class TableLinkController : MonoBehaviour
         // Clears every link highlight, then copies the lobby button's colors with only the normal
         // color changed.
         clientManager.SetTableLinksInactive();
-        ColorBlock block;
-        block = new ColorBlock();
-        block = clientManager.LobbyButton.colors;
+        ColorBlock block = clientManager.LobbyButton.colors;
         block.normalColor = ActiveColor;
         ButtonComponent.colors = block;
     }

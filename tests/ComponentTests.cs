@@ -7,7 +7,7 @@ using UnityEngine.UI.Extensions;
 using Xunit;
 
 /// <summary>
-/// Issue 12: the small components and the prompt rules, each on objects built in the test.
+/// The small components and the prompt rules, each on objects built in the test.
 /// </summary>
 public class ComponentTests : IDisposable
 {
